@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MelveVo.Plugin.Misc.GoogleCustomerReviews.Factories;
 using MelveVo.Plugin.Misc.GoogleCustomerReviews.Logger;
 using MelveVo.Plugin.Misc.GoogleCustomerReviews.Models;
 using Microsoft.AspNetCore.Mvc;
@@ -13,8 +12,6 @@ using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Directory;
 using Nop.Services.Orders;
-using Nop.Web.Controllers;
-using Nop.Web.Factories;
 using Nop.Web.Framework.Components;
 using Nop.Web.Framework.Infrastructure;
 using Nop.Web.Models.Checkout;
@@ -39,6 +36,26 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
     private readonly ZENDATRALogger _logger;
     private bool _logging;
 
+    public GoogleCustomerReviewsBadgeCodeViewComponent(IOrderService orderService,
+        IProductService productService,
+        IAddressService addressService,
+        ICountryService countryService,
+        IGenericAttributeService genericAttributeService,
+        IStoreContext storeContext,
+        IWorkContext workContext,
+        GoogleCustomerReviewsSettings googleCustomerReviewsSettings)
+    {
+        _orderService = orderService;
+        _productService = productService;
+        _addressService = addressService;
+        _countryService = countryService;
+        _genericAttributeService = genericAttributeService;
+        _storeContext = storeContext;
+        _workContext = workContext;
+        _googleCustomerReviewsSettings = googleCustomerReviewsSettings;
+        _logger = new ZENDATRALogger(googleCustomerReviewsSettings.showDebugInfo);
+    }
+
     public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
     {
         try
@@ -54,11 +71,12 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                 || !customer.ShippingAddressId.HasValue
                 ||  await this._addressService.GetAddressByIdAsync(customer.ShippingAddressId.Value) is not { } shippingAddress
                 ||  await this._countryService.GetCountryByIdAsync(shippingAddress.CountryId ?? 0) is not { } country)
-                return View();
+                return View("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml");
 
             var model = new BadgeCodeModelModel
             {
-                BadgePosition = _googleCustomerReviewsSettings.WidgetZones,
+                BadgePosition = _googleCustomerReviewsSettings.BadgePosition.ToString(),
+                DisplayBadge = _googleCustomerReviewsSettings.DisplayBadge,
                 MerchantCenterID = _googleCustomerReviewsSettings.MerchantCenterID,
                 LanguageCode = _googleCustomerReviewsSettings.LanguageCode,
                 OptInStyle = _googleCustomerReviewsSettings.OptInStyle.ToString(),
@@ -152,7 +170,7 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                                         break;
                                     }
                                 default:
-                                    _logger.Error("Invalid GTIN value for product #" + product.Name +
+                                    await _logger.LogMessageAsync("Invalid GTIN value for product #" + product.Name +
                                                      " for Google Customer Reviews Public Code for order #" +
                                                      order.Id);
                                     _logging = true;
@@ -166,7 +184,7 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                         }
                         else
                         {
-                            _logger.Error("No product for Google Customer Reviews Public Code for order #" + order.Id);
+                            await _logger.LogMessageAsync("No product for Google Customer Reviews Public Code for order #" + order.Id);
                             _logging = true;
                         }
                     }
@@ -205,7 +223,7 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
             // is missing or deleted and no order data was filled.
             await _genericAttributeService.SaveAttributeAsync(customer, ORDER_ALREADY_PROCESSED_ATTRIBUTE_NAME, true);
 
-            return View("PublicInfo.cshtml", model);
+            return View("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml", model);
         }
         catch (Exception ex)
         {

@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Logger
                     return;
                 }
 
-                message = string.Format("{0} {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), Environment.NewLine, message);
+                message = string.Format("{0} {1}{2}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), Environment.NewLine, message);
 
                 // A failed size check or delete is swallowed so that it never stops the write.
                 try
