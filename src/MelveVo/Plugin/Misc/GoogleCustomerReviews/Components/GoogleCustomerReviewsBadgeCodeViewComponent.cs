@@ -71,7 +71,7 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                 || !customer.ShippingAddressId.HasValue
                 ||  await this._addressService.GetAddressByIdAsync(customer.ShippingAddressId.Value) is not { } shippingAddress
                 ||  await this._countryService.GetCountryByIdAsync(shippingAddress.CountryId ?? 0) is not { } country)
-                return View("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml");
+                return View<BadgeCodeModelModel>("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml", null);
 
             var model = new BadgeCodeModelModel
             {
