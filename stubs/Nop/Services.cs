@@ -62,7 +62,8 @@ namespace Nop.Services.Configuration
             var settings = (ISettings)Activator.CreateInstance(type);
             foreach (var property in type.GetProperties().Where(p => p.CanWrite))
             {
-                var setting = Find(Key(type, property.Name), storeId) ?? Find(Key(type, property.Name), 0);
+                var key = Key(type, property.Name);
+                var setting = Find(key, storeId) ?? (storeId > 0 ? Find(key, 0) : null);
                 if (setting != null)
                     property.SetValue(settings, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(setting.Value));
             }
@@ -83,7 +84,10 @@ namespace Nop.Services.Configuration
             if (overrideForStore || storeId == 0)
                 await SaveSettingAsync(settings, keySelector, storeId);
             else
-                _data.Settings.RemoveAll(s => s.Name == Key(keySelector) && s.StoreId == storeId);
+            {
+                var key = Key(keySelector);
+                _data.Settings.RemoveAll(s => s.Name == key && s.StoreId == storeId);
+            }
         }
 
         public Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new() =>
