@@ -48,6 +48,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Tests
 
             Assert.Contains("code 96385074 1 34.50", await PageAsync(2, "/checkout/completed/1", Code));
             Assert.Contains("code 0036000291452 3 12.00", await PageAsync(2, "/orderdetails/3", Code));
+            Assert.Contains("code 4006381333931 4 5.00", await PageAsync(2, "/orderdetails/4", Code));
             Assert.Contains("Invalid GTIN value for product #Gadget", File.ReadAllText(_site.LogFilePath));
         }
 

@@ -151,22 +151,22 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                                     "ISBN",
                             };
 
-                            // Length is checked on the trimmed value, but the untrimmed Gtin is
-                            // what gets stored, so surrounding spaces pass through into the badge
-                            // code. A null Gtin gives a null length and falls to default.
+                            // Length is checked on the trimmed value, and the trimmed Gtin is what
+                            // gets stored. A null Gtin gives a null length and falls to default.
                             switch (product.Gtin?.Trim().Length)
                             {
                                 case 8:
+                                case 13:
+                                case 14:
                                     {
-                                        gtin = product.Gtin;
+                                        gtin = product.Gtin.Trim();
                                         break;
                                     }
                                 // A 12-digit UPC becomes 13 digits with one leading zero, e.g.
-                                // "012345678905" becomes "0012345678905". A 13- or 14-digit value
-                                // is not matched here and is logged as invalid.
+                                // "012345678905" becomes "0012345678905".
                                 case 12:
                                     {
-                                        gtin = Get0GTIN(product.Gtin);
+                                        gtin = Get0GTIN(product.Gtin.Trim());
                                         break;
                                     }
                                 default:
@@ -235,10 +235,7 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
 
     private async Task LogExceptionAsync(string message)
     {
-        // This only writes when _logging was set during this call, so exceptions thrown before the
-        // GTIN loop, or when product reviews are disabled, are not written.
-        if (_logging)
-            await _logger.LogMessageAsync(message);
+        await _logger.LogMessageAsync(message);
     }
 
 

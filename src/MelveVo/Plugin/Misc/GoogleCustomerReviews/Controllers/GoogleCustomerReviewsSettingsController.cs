@@ -185,7 +185,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
             // The opt-in style and badge position lists are built from all values of their enums,
             // using each name as both text and value. The POST action parses them back with
             // Enum.Parse.
-            using (var it = Enum.GetValues(typeof(OptInStyle)).GetEnumerator())
+            using (var it = Enum.GetValues<OptInStyle>().AsEnumerable().GetEnumerator())
             {
                 while (it.MoveNext())
                 {
@@ -199,7 +199,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
                 }
             }
 
-            using (var it = Enum.GetValues(typeof(BadgePosition)).GetEnumerator())
+            using (var it = Enum.GetValues<BadgePosition>().AsEnumerable().GetEnumerator())
             {
                 while (it.MoveNext())
                 {
