@@ -96,9 +96,10 @@ namespace Nop.Services.Configuration
         public Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true)
         {
             var text = value == null ? "" : TypeDescriptor.GetConverter(value.GetType()).ConvertToInvariantString(value);
-            var setting = Find(key.ToLowerInvariant(), storeId);
+            key = key.ToLowerInvariant();
+            var setting = Find(key, storeId);
             if (setting == null)
-                _data.Settings.Add(new Setting { Name = key.ToLowerInvariant(), Value = text, StoreId = storeId });
+                _data.Settings.Add(new Setting { Name = key, Value = text, StoreId = storeId });
             else
                 setting.Value = text;
             return Task.CompletedTask;
