@@ -71,9 +71,9 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
                 || !customer.ShippingAddressId.HasValue
                 ||  await this._addressService.GetAddressByIdAsync(customer.ShippingAddressId.Value) is not { } shippingAddress
                 ||  await this._countryService.GetCountryByIdAsync(shippingAddress.CountryId ?? 0) is not { } country)
-                return View<BadgeCodeModelModel>("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml", null);
+                return View<BadgeCodeModel>("~/Plugins/MelveVo.Tracker/Views/PublicInfo.cshtml", null);
 
-            var model = new BadgeCodeModelModel
+            var model = new BadgeCodeModel
             {
                 BadgePosition = _googleCustomerReviewsSettings.BadgePosition.ToString(),
                 DisplayBadge = _googleCustomerReviewsSettings.DisplayBadge,

@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Models
 {
-    public record BadgeCodeModelModel : BaseNopModel
+    public record BadgeCodeModel : BaseNopModel
     {
         public string MerchantCenterID { get; set; }
         public int OrderId { get; set; }
