@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Tests
                 await admin.GetStringAsync("/Admin/Common/Warnings"));
 
             await _site.SetAsync("Enabled", false);
-            Assert.DoesNotContain(PluginLog.SystemName, await admin.GetStringAsync("/Admin/Common/Warnings"));
+            Assert.DoesNotContain(PluginDefaults.SystemName, await admin.GetStringAsync("/Admin/Common/Warnings"));
         }
     }
 }

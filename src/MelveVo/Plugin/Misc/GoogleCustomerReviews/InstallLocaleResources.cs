@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews
         /// </summary>
         public static async Task UpdateAsync()
         {
-            var path = EngineContext.Current.Resolve<INopFileProvider>().MapPath(PluginLog.Folder + "resources.xml");
+            var path = EngineContext.Current.Resolve<INopFileProvider>().MapPath(PluginDefaults.Folder + "resources.xml");
             var resources = XDocument.Load(path).Root.Elements("Resource")
                 .ToDictionary(resource => (string)resource.Attribute("Name"), resource => resource.Value);
 

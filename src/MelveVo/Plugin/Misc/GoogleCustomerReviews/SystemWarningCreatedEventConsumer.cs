@@ -52,7 +52,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews
                 eventMessage.SystemWarnings.Add(new SystemWarningModel
                 {
                     Level = SystemWarningLevel.Warning,
-                    Text = PluginLog.SystemName + ": " + testInformation,
+                    Text = PluginDefaults.SystemName + ": " + testInformation,
                     DontEncode = true
                 });
             }

@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Logger
             _fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             _showDebugInfo = showDebugInfo;
 
-            _systemName = PluginLog.SystemName;
+            _systemName = PluginDefaults.SystemName;
 
             _systemName = _systemName.Replace("MelveVo.Plugin.Misc.", "");
 

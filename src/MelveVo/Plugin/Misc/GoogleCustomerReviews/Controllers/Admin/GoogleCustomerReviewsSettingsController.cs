@@ -63,25 +63,25 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers.Admin
 
         #region Utilities
         /// <summary>
-        /// Returns the text nodes of an XML file under the plugin log folder, in document order.
+        /// Returns the text nodes of an XML file in the plugin folder, in document order.
         /// Any failure is logged and yields the entries read so far, possibly an empty list, so the
         /// page still renders.
         /// </summary>
-        private async Task<IList<string>> ReadLogFile(string filename)
+        private async Task<IList<string>> ReadXmlFile(string filename)
         {
-            IList<string> ttt = new List<string>();
-            string strFile = "";
+            IList<string> values = new List<string>();
+            string filePath = "";
             try
             {
-                strFile = EngineContext.Current.Resolve<INopFileProvider>().MapPath(PluginLog.Folder + filename);
-                using XmlTextReader xmlTextReader = new XmlTextReader(strFile);
+                filePath = EngineContext.Current.Resolve<INopFileProvider>().MapPath(PluginDefaults.Folder + filename);
+                using XmlTextReader xmlTextReader = new XmlTextReader(filePath);
                 // No external entities or DTD references are resolved while reading.
                 xmlTextReader.XmlResolver = null;
                 while (xmlTextReader.Read())
                 {
                     if (xmlTextReader.NodeType == System.Xml.XmlNodeType.Text)
                     {
-                        ttt.Add(xmlTextReader.Value); 
+                        values.Add(xmlTextReader.Value); 
                     }
                 };
                 
@@ -91,7 +91,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers.Admin
                 await EngineContext.Current.Resolve<Nop.Services.Logging.ILogger>().ErrorAsync(ex.Message, ex);
             }
 
-            return ttt;
+            return values;
         }
 
         private string GetViewPath(string path)
@@ -161,12 +161,12 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers.Admin
 
             // The language and widget zone choices come from XML files, so an unreadable file
             // leaves that list empty instead of failing the page.
-            foreach (string languageCode in await ReadLogFile("languages.xml"))
+            foreach (string languageCode in await ReadXmlFile("languages.xml"))
             {
                 configureModel.AvailableLanguages.Add(new SelectListItem { Text = languageCode, Value = languageCode, Selected = languageCode == googleCustomerReviewsSettings.LanguageCode });
             }
 
-            foreach (string widgetZone in await ReadLogFile("widgetzones.xml"))
+            foreach (string widgetZone in await ReadXmlFile("widgetzones.xml"))
             {
                 configureModel.AvailableWidgetZones.Add(widgetZone);
             }

@@ -1,6 +1,6 @@
 namespace MelveVo.Plugin.Misc.GoogleCustomerReviews
 {
-    public static class PluginLog
+    public static class PluginDefaults
     {
         public const string SystemName = "MelveVo.Plugin.Misc.GoogleCustomerReviews";
 
