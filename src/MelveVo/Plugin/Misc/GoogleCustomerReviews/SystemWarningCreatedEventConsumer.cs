@@ -7,7 +7,7 @@ using Nop.Web.Areas.Admin.Models.Common;
 namespace MelveVo.Plugin.Misc.GoogleCustomerReviews
 {
     /// <summary>
-    /// Represents an event conusmer
+    /// Represents an event consumer
     /// </summary>
     public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedEvent>
     {

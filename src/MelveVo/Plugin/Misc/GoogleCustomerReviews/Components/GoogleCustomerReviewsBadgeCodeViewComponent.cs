@@ -91,8 +91,8 @@ public class GoogleCustomerReviewsBadgeCodeViewComponent : NopViewComponent
             // and the catch returns empty content.
             if (widgetZone == PublicWidgetZones.CheckoutCompletedBottom)
             {
-                var ccm = (CheckoutCompletedModel)additionalData;
-                model.OrderId = ccm.OrderId;
+                var checkoutCompletedModel = (CheckoutCompletedModel)additionalData;
+                model.OrderId = checkoutCompletedModel.OrderId;
             }
             else if (widgetZone == PublicWidgetZones.OrderDetailsPageBottom)
             {

@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
     [AuthorizeAdmin]
     public class GoogleCustomerReviewsSettingsController : BasePluginController
     {
-        #region Fileds
+        #region Fields
 
         private readonly IStoreService _storeService;
         private readonly ISettingService _settingService;
@@ -47,11 +47,11 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
         /// <summary>
         /// This writes nothing unless debugEnabled is true. Nothing shown here sets it.
         /// </summary>
-        private void Message(string _messege)
+        private void Message(string message)
         {
             if (debugEnabled)
             {
-                _zendatraLogger.LogMessage(_messege);
+                _zendatraLogger.LogMessage(message);
             }
         }
 
@@ -60,10 +60,10 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
         /// holds it. On any read or parse error the error is logged and the items read so far are
         /// returned. A missing file gives an empty list.
         /// </summary>
-        private IList<string> ParseWidgetZones(string _path)
+        private IList<string> ReadXmlFile(string path)
         {
-            IList<string> lst = new List<string>();
-            var filePath = EngineContext.Current.Resolve<INopFileProvider>().MapPath("~" + _path);
+            IList<string> values = new List<string>();
+            var filePath = EngineContext.Current.Resolve<INopFileProvider>().MapPath("~" + path);
 
             try
             {
@@ -76,7 +76,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
                         switch (reader.NodeType)
                         {
                             case XmlNodeType.Text:
-                                lst.Add(reader.Value);
+                                values.Add(reader.Value);
                                 break;
                         }
                     }
@@ -91,12 +91,12 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
                     logger.Error(ex.Message, ex);
             }
 
-            return lst;        
+            return values;        
         }
 
-        private string GetViewPath(string _viewName)
+        private string GetViewPath(string viewName)
         {
-            return "~/Plugins/ZENDATRA.GoogleCustomerReviews/Views/" + _viewName + ".cshtml";
+            return "~/Plugins/ZENDATRA.GoogleCustomerReviews/Views/" + viewName + ".cshtml";
         }
         /// <summary>
         /// Only one warning is shown. Expiry is checked first, so an expired add-on never also
@@ -133,7 +133,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
             // page.
             new InstallLocaleResources("~/Plugins/ZENDATRA.GoogleCustomerReviews/", false).Update();
 
-            // load settings for acrive store scope
+            // load settings for active store scope
             var storeScope = this._storeContext.ActiveStoreScopeConfiguration;
             var googleCustomerReviewsSettings = this._settingService.LoadSetting<GoogleCustomerReviewsSettings>(storeScope);
 
@@ -156,28 +156,28 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
 
             // The language list is filled from the data file's text nodes. An entry is preselected
             // only when it matches the stored code exactly, case included.
-            using (var it = ParseWidgetZones("/Plugins/ZENDATRA.GoogleCustomerReviews/Data/GoogleCustomerReviews.xml").GetEnumerator())
+            using (var it = ReadXmlFile("/Plugins/ZENDATRA.GoogleCustomerReviews/Data/GoogleCustomerReviews.xml").GetEnumerator())
             {
                 while(it.MoveNext())
                 {
-                    var it_string = it.Current;
+                    var languageCode = it.Current;
                     model.AvailableLanguages.Add(new SelectListItem
                     {
-                        Text = it_string,
-                        Value = it_string,
-                        Selected = it_string == googleCustomerReviewsSettings.LanguageCode
+                        Text = languageCode,
+                        Value = languageCode,
+                        Selected = languageCode == googleCustomerReviewsSettings.LanguageCode
                     });
                 }
             }
 
             // Only the list of available zone names is filled here. Which zones are checked comes
             // from model.WidgetZones.
-            using (var it = this.ParseWidgetZones("/Plugins/ZENDATRA.GoogleCustomerReviews/Data/GoogleCustomerReviewsProducts.xml").GetEnumerator())
+            using (var it = this.ReadXmlFile("/Plugins/ZENDATRA.GoogleCustomerReviews/Data/GoogleCustomerReviewsProducts.xml").GetEnumerator())
             {
                 while (it.MoveNext())
                 {
-                    var it_string = it.Current;
-                    model.AvailableWidgetZones.Add(it_string);
+                    var widgetZone = it.Current;
+                    model.AvailableWidgetZones.Add(widgetZone);
                 }
 
             }
@@ -189,12 +189,12 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
             {
                 while (it.MoveNext())
                 {
-                    var it_optinstyle = (OptInStyle)it.Current;
+                    var optInStyle = it.Current;
                     model.AvailableOptInStyles.Add(new SelectListItem
                     {
-                        Text = it_optinstyle.ToString(),
-                        Value = it_optinstyle.ToString(),
-                        Selected = it_optinstyle == googleCustomerReviewsSettings.OptInStyle
+                        Text = optInStyle.ToString(),
+                        Value = optInStyle.ToString(),
+                        Selected = optInStyle == googleCustomerReviewsSettings.OptInStyle
                     });
                 }
             }
@@ -203,12 +203,12 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
             {
                 while (it.MoveNext())
                 {
-                    var it_badgepos = (BadgePosition)it.Current;
+                    var badgePosition = it.Current;
                     model.AvailableBadgePositions.Add(new SelectListItem
                     {
-                        Text = it_badgepos.ToString(),
-                        Value = it_badgepos.ToString(),
-                        Selected = it_badgepos == googleCustomerReviewsSettings.BadgePosition
+                        Text = badgePosition.ToString(),
+                        Value = badgePosition.ToString(),
+                        Selected = badgePosition == googleCustomerReviewsSettings.BadgePosition
                     });
                 }
             }
@@ -247,7 +247,7 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers
             if (!ModelState.IsValid)
                 return Configure();
 
-            // load settings for acrive store scope
+            // load settings for active store scope
             var storeScope = this._storeContext.ActiveStoreScopeConfiguration;
             var googleCustomerReviewsSettings = this._settingService.LoadSetting<GoogleCustomerReviewsSettings>(storeScope);
 

@@ -241,11 +241,11 @@ namespace MelveVo.Plugin.Misc.GoogleCustomerReviews.Controllers.Admin
             if (!string.IsNullOrEmpty(model.OptInStyle))
                 googleCustomerReviewsSettings.OptInStyle = (OptInStyle)Enum.Parse(typeof(OptInStyle), model.OptInStyle);
 
-            string sCheckedWidgetZones = model.CheckedWidgetZones == null ? "" : string.Join(Environment.NewLine, model.CheckedWidgetZones);
+            string checkedWidgetZones = model.CheckedWidgetZones == null ? "" : string.Join(Environment.NewLine, model.CheckedWidgetZones);
             // Stored as one zone per line with a trailing newline when at least one zone is
             // checked, e.g. two zones give "a\r\nb\r\n" on Windows; with none checked the value is
             // an empty string with no newline.
-            googleCustomerReviewsSettings.WidgetZones = sCheckedWidgetZones + (string.IsNullOrWhiteSpace(sCheckedWidgetZones) ? "" : Environment.NewLine);
+            googleCustomerReviewsSettings.WidgetZones = checkedWidgetZones + (string.IsNullOrWhiteSpace(checkedWidgetZones) ? "" : Environment.NewLine);
 
             // Debug output and the serial number are always saved for store 0, whatever scope is
             // active, so they stay shared across all stores and have no per-store override.
